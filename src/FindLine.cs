@@ -320,7 +320,7 @@ namespace ZenviNo
                         try
                         {
                             // The linked value can be a list of poses or a single pose. If the
-                            // list cast fails, the single pose is added to L_result0. Only the
+                            // list cast fails, the single pose becomes a new L_result0. Only the
                             // first entry becomes point1.
                             L_result0 = (List<XYU>)sender1;
                             if (L_result0.Count > 0)
@@ -333,7 +333,7 @@ namespace ZenviNo
                         catch
                         {
                             L_result1 = (XYU)sender1;
-                            L_result0.Add(L_result1);
+                            L_result0 = new List<XYU> { L_result1 };
                             point1.Point.X = L_result1.Point.X;
                             point1.Point.Y = L_result1.Point.Y;
                             point1.U = L_result1.U;
@@ -1144,9 +1144,7 @@ namespace ZenviNo
 
                         }
                         HXLD contour = new HXLD();
-                        // This result contour is not kept. The one that is used is fetched again
-                        // inside the branches below.
-                        hMetrologyModel.GetMetrologyObjectResultContour("all", "all", 1.5);
+                        contour = hMetrologyModel.GetMetrologyObjectResultContour("all", "all", 1.5);
                         // Without outlier removal, the metrology line result is taken as is.
                         if (ignoreNum == 0)
                         {
@@ -1271,9 +1269,13 @@ namespace ZenviNo
                                 point.Add(p);
                             }
                             var resultline = FitLine(array1, array2);
-                            // Only resultLine is updated in this branch. The published ends and
-                            // angle still come from the Result* fields.
                             resultLine = resultline;
+                            ResultLineStartRow = resultline.起点.X;
+                            ResultLineStartCol = resultline.起点.Y;
+                            ResultLineEndRow = resultline.终点.X;
+                            ResultLineEndCol = resultline.终点.Y;
+                            HOperatorSet.AngleLx(ResultLineStartRow, ResultLineStartCol, ResultLineEndRow, ResultLineEndCol, out _angle);
+                            _angle = _angle - AngleChange / 180 * Math.PI;
                             if (displayLine)
                             {
                                 if (UI_FindLine.Instance.Visible)
@@ -1329,8 +1331,8 @@ namespace ZenviNo
                                 HTuple colst2 = new HTuple();
                                 for (int i = list.Count - ignoreNum; i < list.Count; i++)
                                 {
-                                    rowst2[i] = list[i].row;
-                                    colst2[i] = list[i].col;
+                                    rowst2[i - (list.Count - ignoreNum)] = list[i].row;
+                                    colst2[i - (list.Count - ignoreNum)] = list[i].col;
                                 }
                                 cross1.GenCrossContourXld(rowst2, colst2, (wMax - wMin) / 90d + 1, 0);
                                 if (UI_FindLine.Instance.Visible)
