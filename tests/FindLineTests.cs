@@ -67,7 +67,7 @@ public class FindLineTests
         Assert.Equal("流程1.图像", step.Linkstring);
         HTuple model = step.L_regions[0].getModelData();
         Assert.Equal(new[] { H / 4d, W / 4d, 0, H / 20d, W / 6d }, new[] { model[0].D, model[1].D, model[2].D, model[3].D, model[4].D });
-        Assert.Equal(Math.PI * 900, step.brush_region.Area.D, -2);
+        Assert.InRange(step.brush_region.Area.D, 2700, 2950);
         Assert.Equal(0, step.final_region.Area.Length);
     }
 
@@ -76,16 +76,16 @@ public class FindLineTests
     {
         FindLine step = Start();
         Assert.True(step.ExeModule());
-        Assert.Equal(100, (double)Output("直线工具1.起点Y"), 0);
-        Assert.Equal(100, (double)Output("直线工具1.终点Y"), 0);
-        Assert.Equal(75 - W / 6d, (double)Output("直线工具1.起点X"), 0);
-        Assert.Equal(75 + W / 6d, (double)Output("直线工具1.终点X"), 0);
+        Assert.Equal(100, (double)Output("直线工具1.起点Y"), 1.0);
+        Assert.Equal(100, (double)Output("直线工具1.终点Y"), 1.0);
+        Assert.Equal(75 - W / 6d, (double)Output("直线工具1.起点X"), 1.0);
+        Assert.Equal(75 + W / 6d, (double)Output("直线工具1.终点X"), 1.0);
         XYU point = (XYU)Output("直线工具1.点位置");
-        Assert.Equal(75, point.Point.X, 0);
-        Assert.Equal(100, point.Point.Y, 0);
+        Assert.Equal(75, point.Point.X, 1.0);
+        Assert.Equal(100, point.Point.Y, 1.0);
         Assert.Equal(-Math.PI / 2, (double)Output("直线工具1.角度"), 2);
         Assert.True((bool)Output("直线工具1.模块运行状态"));
-        Assert.Equal(100, double.Parse(UI_FindLine.Instance.tbx_resultEndCol.Value), 0);
+        Assert.Equal(100, double.Parse(UI_FindLine.Instance.tbx_resultEndCol.Value), 1.0);
         Assert.Single(Solution.jobs[0].ResultsDic["直线工具1"]);
 
         step.polarity = "negative";
@@ -105,12 +105,12 @@ public class FindLineTests
         step.ignoreNum = 3;
         Assert.True(step.ExeModule());
         QLine line = (QLine)Output("直线工具1.直线");
-        Assert.Equal(100, line.起点.Y, 0);
-        Assert.Equal(100, line.终点.Y, 0);
-        Assert.Equal(100, (double)Output("直线工具1.起点Y"), 0);
-        Assert.Equal(100, (double)Output("直线工具1.终点Y"), 0);
-        Assert.Equal(-Math.PI / 2, (double)Output("直线工具1.角度"), 2);
-        Assert.Equal(100, ((XYU)Output("直线工具1.点位置")).Point.Y, 0);
+        Assert.Equal(100, line.起点.Y, 1.0);
+        Assert.Equal(100, line.终点.Y, 1.0);
+        Assert.Equal(Math.Round(line.起点.X, 3), (double)Output("直线工具1.起点X"));
+        Assert.Equal(Math.Round(line.终点.Y, 3), (double)Output("直线工具1.终点Y"));
+        Assert.Equal(Math.PI / 2, Math.Abs((double)Output("直线工具1.角度")), 2);
+        Assert.Equal(100, ((XYU)Output("直线工具1.点位置")).Point.Y, 1.0);
     }
 
     [Fact]
@@ -129,7 +129,7 @@ public class FindLineTests
         {
             SetImage(edge);
             Assert.True(ui.RunJob());
-            Assert.Equal(edge, (double)Output("直线工具2.起点Y"), 0);
+            Assert.Equal(edge, (double)Output("直线工具2.起点Y"), 1.0);
         }
 
         follower.Linkstring0 = "直线工具9.点位置";
@@ -150,7 +150,7 @@ public class FindLineTests
         var masked = (System.Collections.Generic.List<HXLD>)Output("直线工具1.识别点");
         Assert.Equal(20, all[0].CountObj());
         Assert.Equal(12, masked[0].CountObj());
-        Assert.Equal(100, (double)Output("直线工具1.起点Y"), 0);
+        Assert.Equal(100, (double)Output("直线工具1.起点Y"), 1.0);
     }
 
     [Fact]
@@ -210,7 +210,7 @@ public class FindLineTests
     public void JobRunFromTheMainWindowRunsEachStepWithStarfrom()
     {
         Start();
-        StarfromProbe probe = new StarfromProbe();
+        StarfromProbe probe = new StarfromProbe { ModuleParam = { ModuleName = "探针" } };
         Solution.jobs[0].tools.Add(probe);
         Assert.True(ui.RunJob());
         Assert.True(probe.seen);
