@@ -1673,6 +1673,7 @@ namespace ZenviNo
                 }
                 finally
                 {
+                    HOperatorSet.SetSystem("flush_graphic", "true");
                     UI_FindLine.Instance.hWindow_Final1.HobjectToHimage(Image);
 
                     UI_FindLine.Instance.hWindow_Final1.DispObj(final_region, "blue");
