@@ -72,45 +72,13 @@ public class HTuple
     static readonly Func<double, double, double> Add = (x, y) => x + y, Sub = (x, y) => x - y, Mul = (x, y) => x * y, Div = (x, y) => x / y;
 
     public static HTuple operator +(HTuple a, HTuple b) => Map(a, b, Add);
-    public static HTuple operator +(HTuple a, int b) => Map(a, b, Add);
-    public static HTuple operator +(int a, HTuple b) => Map(a, b, Add);
-    public static HTuple operator +(HTuple a, double b) => Map(a, b, Add);
-    public static HTuple operator +(double a, HTuple b) => Map(a, b, Add);
     public static HTuple operator -(HTuple a, HTuple b) => Map(a, b, Sub);
-    public static HTuple operator -(HTuple a, int b) => Map(a, b, Sub);
-    public static HTuple operator -(int a, HTuple b) => Map(a, b, Sub);
-    public static HTuple operator -(HTuple a, double b) => Map(a, b, Sub);
-    public static HTuple operator -(double a, HTuple b) => Map(a, b, Sub);
     public static HTuple operator *(HTuple a, HTuple b) => Map(a, b, Mul);
-    public static HTuple operator *(HTuple a, int b) => Map(a, b, Mul);
-    public static HTuple operator *(int a, HTuple b) => Map(a, b, Mul);
-    public static HTuple operator *(HTuple a, double b) => Map(a, b, Mul);
-    public static HTuple operator *(double a, HTuple b) => Map(a, b, Mul);
     public static HTuple operator /(HTuple a, HTuple b) => Map(a, b, Div);
-    public static HTuple operator /(HTuple a, int b) => Map(a, b, Div);
-    public static HTuple operator /(int a, HTuple b) => Map(a, b, Div);
-    public static HTuple operator /(HTuple a, double b) => Map(a, b, Div);
-    public static HTuple operator /(double a, HTuple b) => Map(a, b, Div);
 
     // Comparisons look at the first value of each side.
     public static bool operator <(HTuple a, HTuple b) => a.At(0) < b.At(0);
-    public static bool operator <(HTuple a, int b) => a.At(0) < b;
-    public static bool operator <(int a, HTuple b) => a < b.At(0);
-    public static bool operator <(HTuple a, double b) => a.At(0) < b;
-    public static bool operator <(double a, HTuple b) => a < b.At(0);
     public static bool operator >(HTuple a, HTuple b) => a.At(0) > b.At(0);
-    public static bool operator >(HTuple a, int b) => a.At(0) > b;
-    public static bool operator >(int a, HTuple b) => a > b.At(0);
-    public static bool operator >(HTuple a, double b) => a.At(0) > b;
-    public static bool operator >(double a, HTuple b) => a > b.At(0);
     public static bool operator <=(HTuple a, HTuple b) => a.At(0) <= b.At(0);
-    public static bool operator <=(HTuple a, int b) => a.At(0) <= b;
-    public static bool operator <=(int a, HTuple b) => a <= b.At(0);
-    public static bool operator <=(HTuple a, double b) => a.At(0) <= b;
-    public static bool operator <=(double a, HTuple b) => a <= b.At(0);
     public static bool operator >=(HTuple a, HTuple b) => a.At(0) >= b.At(0);
-    public static bool operator >=(HTuple a, int b) => a.At(0) >= b;
-    public static bool operator >=(int a, HTuple b) => a >= b.At(0);
-    public static bool operator >=(HTuple a, double b) => a.At(0) >= b;
-    public static bool operator >=(double a, HTuple b) => a >= b.At(0);
 }
