@@ -634,6 +634,7 @@ namespace ZenviNo
                         default:
                             break;
                     }
+                    HOperatorSet.ClearMetrologyModel(handleIDs);
                     return;
                 }
                 try
@@ -665,6 +666,7 @@ namespace ZenviNo
                         default:
                             break;
                     }
+                    HOperatorSet.ClearMetrologyModel(handleIDs);
                     return;
                 }
 
@@ -677,8 +679,6 @@ namespace ZenviNo
                     // pixels outside the painted area.
                     HOperatorSet.Difference(rec, final_region, out rec);
                     HOperatorSet.ReduceDomain(Image, rec, out hObject1);
-                    // CropDomain shrinks the image to the bounding box of the remaining domain.
-                    HOperatorSet.CropDomain(hObject1, out hObject1);
                     HOperatorSet.ApplyMetrologyModel(hObject1, handleIDs);
                 }
                 else
@@ -696,7 +696,6 @@ namespace ZenviNo
                         HOperatorSet.GenRectangle1(out HObject rec, 0, 0, imgH, imgW);
                         HOperatorSet.Difference(rec, final_region, out rec);
                         HOperatorSet.ReduceDomain(Image, rec, out hObject1);
-                        HOperatorSet.CropDomain(hObject1, out hObject1);
                         HOperatorSet.ApplyMetrologyModel(hObject1, handleIDs);
                     }
                     else
@@ -717,8 +716,8 @@ namespace ZenviNo
                 }
                 HOperatorSet.GetMetrologyObjectResultContour(out hObject, handleIDs, "all", "all", 1.5);
                 if (UI_FindLine.Instance.Visible) UI_FindLine.Instance.hWindow_Final1.DispObj(hObject, "green");
-                // Handle is freed here. An early return above, after the model is created, leaves
-                // it allocated.
+                // Handle is freed here. An exception above, after the model is created, leaves it
+                // allocated.
                 HOperatorSet.ClearMetrologyModel(handleIDs);
             }
 
@@ -937,6 +936,7 @@ namespace ZenviNo
                                 default:
                                     break;
                             }
+                            hMetrologyModel.ClearMetrologyModel();
                             RunStatic = false;
                             return false;
                         }
@@ -970,6 +970,7 @@ namespace ZenviNo
                                 default:
                                     break;
                             }
+                            hMetrologyModel.ClearMetrologyModel();
                             RunStatic = false;
                             return false;
                         }
@@ -985,7 +986,6 @@ namespace ZenviNo
                             rec.GenRectangle1(0, 0, imgH, imgW);
                             rec = rec.Difference(final_region);
                             imgR = Image.ReduceDomain(rec);
-                            imgR = imgR.CropDomain();
                             hMetrologyModel.ApplyMetrologyModel(imgR);
                         }
                         else
@@ -1023,6 +1023,7 @@ namespace ZenviNo
                             HOperatorSet.AngleLx(newExpectLineStartRow[i1], newExpectLineStartCol[i1], newExpectLineEndRow[i1], newExpectLineEndCol[i1], out HTuple a1);
                             a1 = a1 + Math.PI / 2;
                             a1 = a1.TupleDeg();
+                            if (a1 < 0) a1 = a1 + 360;
                             HTuple startRowt = (newExpectLineStartRow[i1] + newExpectLineEndRow[i1]) / 2;
                             HTuple startColt = (newExpectLineStartCol[i1] + newExpectLineEndCol[i1]) / 2;
                             double size = Length + 100;
@@ -1106,7 +1107,7 @@ namespace ZenviNo
                                 zuobiaoy = Math.Abs(size * Math.Cos((a1 + 180).TupleRad().D));
                                 if (Runtool)
                                 {
-                                    HOperatorSet.DispArrow(UI_FindLine.Instance.hWindow_Final1.getHWindowControl().HalconWindow, startRowt, startColt, startRowt + zuobiaox, startColt - zuobiaoy, 5);
+                                    HOperatorSet.DispArrow(UI_FindLine.Instance.hWindow_Final1.getHWindowControl().HalconWindow, startRowt, startColt, startRowt + zuobiaox, startColt + zuobiaoy, 5);
 
                                 }
                                 else
@@ -1115,7 +1116,7 @@ namespace ZenviNo
                                     {
                                         if (Operatoolrun == false)//工具运行时，不刷新显示控件，如果要显示必须要先点运行步骤在点 工具运行
                                         {
-                                            HOperatorSet.DispArrow(this.GetImageWindowControl().hwc_imageWindow.getHWindowControl().HalconWindow, startRowt, startColt, startRowt + zuobiaox, startColt - zuobiaoy, 5);
+                                            HOperatorSet.DispArrow(this.GetImageWindowControl().hwc_imageWindow.getHWindowControl().HalconWindow, startRowt, startColt, startRowt + zuobiaox, startColt + zuobiaoy, 5);
                                         }
 
                                     }
@@ -1520,7 +1521,6 @@ namespace ZenviNo
                     HOperatorSet.GenRectangle1(out HObject rec, 0, 0, imgH, imgW);
                     HOperatorSet.Difference(rec, final_region, out rec);
                     HOperatorSet.ReduceDomain(Image, rec, out HObject imgR);
-                    HOperatorSet.CropDomain(imgR, out imgR);
                     HOperatorSet.ApplyMetrologyModel(imgR, handleIDs);
 
                 }
@@ -1605,7 +1605,6 @@ namespace ZenviNo
                                 HOperatorSet.GenRectangle1(out HObject rec, 0, 0, imgH, imgW);
                                 HOperatorSet.Difference(rec, final_region, out rec);
                                 HOperatorSet.ReduceDomain(Image, rec, out HObject imgR);
-                                HOperatorSet.CropDomain(imgR, out imgR);
                                 HOperatorSet.ApplyMetrologyModel(imgR, handleIDs);
 
                                 HOperatorSet.GetMetrologyObjectMeasures(out HObject caliperContours, handleIDs, "all", "all", out HTuple rowst, out HTuple colst);

@@ -151,6 +151,11 @@ public class FindLineTests
         Assert.Equal(20, all[0].CountObj());
         Assert.Equal(12, masked[0].CountObj());
         Assert.Equal(100, (double)Output("直线工具1.起点Y"), 1.0);
+
+        // A mask along the left edge keeps the calipers where they were.
+        step.final_region.GenRectangle1(0, 0, H - 1, 50);
+        Assert.True(step.ExeModule());
+        Assert.Equal(100, (double)Output("直线工具1.起点Y"), 1.0);
     }
 
     [Fact]

@@ -93,27 +93,12 @@ public class HImage : HObject
 
     public void GetImageSize(out HTuple width, out HTuple height) => (width, height) = (Need(ObjKind.Image).Width, Height);
     public HImage ReduceDomain(HRegion region) => Reduce(this, region);
-    public HImage CropDomain() => Crop(this);
 
     internal static HImage Reduce(HObject image, HObject region)
     {
         var full = HRegion.Rect(0, 0, image.Need(ObjKind.Image).Height - 1, image.Width - 1);
         var result = new HImage();
         result.SetImage(image.Width, image.Height, image.Pixels, HRegion.Combine(region.RegionRuns, full, (a, b) => a && b));
-        return result;
-    }
-
-    // Cuts the image to its domain's bounding box; the domain moves along.
-    internal static HImage Crop(HObject image)
-    {
-        var runs = image.Need(ObjKind.Image).Runs;
-        if (runs.Count == 0) throw new HalconException("image domain is empty");
-        int r1 = runs[0], c1 = runs.Where((_, i) => i % 3 == 1).Min(), c2 = runs.Where((_, i) => i % 3 == 2).Max();
-        int w = c2 - c1 + 1, h = runs[runs.Count - 3] - r1 + 1;
-        var pixels = new byte[w * h];
-        for (int r = 0; r < h; r++) Array.Copy(image.Pixels, (r + r1) * image.Width + c1, pixels, r * w, w);
-        var result = new HImage();
-        result.SetImage(w, h, pixels, runs.Select((v, i) => v - (i % 3 == 0 ? r1 : c1)).ToList());
         return result;
     }
 }

@@ -89,7 +89,6 @@ public static class HOperatorSet
 
     public static void Difference(HObject region, HObject sub, out HObject regionDifference) => regionDifference = HRegion.Subtract(region, sub);
     public static void ReduceDomain(HObject image, HObject region, out HObject imageReduced) => imageReduced = HImage.Reduce(image, region);
-    public static void CropDomain(HObject image, out HObject imagePart) => imagePart = HImage.Crop(image);
 
     public static void GetImageSize(HObject image, out HTuple width, out HTuple height) =>
         (width, height) = (image.Need(ObjKind.Image).Width, image.Height);
