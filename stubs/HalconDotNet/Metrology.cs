@@ -136,7 +136,7 @@ public class HMetrologyModel
 
     public void ApplyMetrologyModel(HImage image) => Apply(image);
 
-    // Measures in the image's own coordinates (it may be a cropped one).
+    // Measures in the image's own coordinates; calipers that reach outside its domain find nothing.
     internal void Apply(HObject image)
     {
         var domain = image.Need(ObjKind.Image).DomainMask();
