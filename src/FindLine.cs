@@ -5,10 +5,7 @@ using System.Drawing;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
 using ViewWindow.Model;
-using static ViewWindow.HTuplEx;
-using static ViewWindow.HWindowControlEx;
 using HalconDotNet;
-using System.Runtime.Remoting.Channels;
 
 namespace ZenviNo
 {

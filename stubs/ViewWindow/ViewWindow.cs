@@ -1,5 +1,5 @@
-// Stand-in for the ViewWindow class and the HTuplEx and HWindowControlEx helpers of the third-party
-// ViewWindow display library, written for this project from its callers; it is not that library.
+// Stand-in for the ViewWindow class of the third-party ViewWindow display library, written for this
+// project from its callers; it is not that library.
 using System.Collections.Generic;
 using HalconDotNet;
 
@@ -41,16 +41,5 @@ namespace ViewWindow.Model
                 window.DispObj(handles, "cyan");
             }
         }
-    }
-}
-
-namespace ViewWindow
-{
-    public static class HTuplEx
-    {
-    }
-
-    public static class HWindowControlEx
-    {
     }
 }
