@@ -30,12 +30,12 @@ namespace ZenviNo
         /// <summary>
         /// 返回流程中第一个图像输出的链接
         /// </summary>
-        public string GetoneImage()
+        public string GetOneImage()
         {
             return outputs.FirstOrDefault(o => o.Value.Item1 == DataType.图像.ToString()).Key;
         }
 
-        public object GeOutPutParamByName(string link, DataType type)
+        public object GetOutPutParamByName(string link, DataType type)
         {
             return outputs.TryGetValue(link, out var output) && output.Item1 == type.ToString() ? output.Item2 : null;
         }

@@ -230,7 +230,7 @@ namespace ZenviNo
         {
             try
             {
-                Linkstring = Cthread.FindJobByName(UI_Tool.M_instance.jobView.SelectedNode.Text).GetoneImage();
+                Linkstring = Cthread.FindJobByName(UI_Tool.M_instance.jobView.SelectedNode.Text).GetOneImage();
                 UI_FindLine.Instance.linkControls1.Text = Linkstring;
                 GetImage();
 
@@ -286,14 +286,14 @@ namespace ZenviNo
                 {
                     // The unit cell is looked up once and then reused, because it is not
                     // serialized.
-                    unitCell = this.GetJoeName(); //获取unitcell对象
+                    unitCell = this.GetJob(); //获取unitcell对象
                 }
                 if (Linkstring != null)
                 {
 
                     Linkstring = Machine.TranslationStr(Linkstring);
                     DataType datatype = UI_FindLine.Instance.linkControls1.DataType;
-                    sender = unitCell.GeOutPutParamByName(Linkstring, datatype);//获取ToolMachine.dic_unitcell对象中tool链接参数的值
+                    sender = unitCell.GetOutPutParamByName(Linkstring, datatype);//获取ToolMachine.dic_unitcell对象中tool链接参数的值
                     // A hard cast. An output of another type throws and goes to the
                     // language-specific error message.
                     Image = (HImage)sender;
@@ -303,7 +303,7 @@ namespace ZenviNo
                 {
                     Linkstring0 = Machine.TranslationStr(Linkstring0);
                     DataType dataType1 = UI_FindLine.Instance.linkControls2.DataType;
-                    sender1 = unitCell.GeOutPutParamByName(Linkstring0, dataType1);//重载参数
+                    sender1 = unitCell.GetOutPutParamByName(Linkstring0, dataType1);//重载参数
                     // A missing pose link is dropped and the text box is cleared, so later runs
                     // work without following.
                     if (sender1 == null)
@@ -805,7 +805,7 @@ namespace ZenviNo
                 GetImage();
 
                 //每次执行模块清空输出  这条一定要放置在UI_FindLine.Instance == null后面，否则被反射出来调用会报异常
-                base.DelectOutput();
+                base.DeleteOutput();
 
                 if (Image == null)
                 {

@@ -41,7 +41,7 @@ namespace ZenviNo
         /// <summary>
         /// 获取模块所在的流程
         /// </summary>
-        public Cthread GetJoeName()
+        public Cthread GetJob()
         {
             return Cthread.FindJobByName(jobName);
         }
@@ -54,9 +54,9 @@ namespace ZenviNo
         /// <summary>
         /// 删除本模块在流程中的全部输出
         /// </summary>
-        public void DelectOutput()
+        public void DeleteOutput()
         {
-            GetJoeName().DeleteOutputs(ModuleParam.ModuleName + ".");
+            GetJob().DeleteOutputs(ModuleParam.ModuleName + ".");
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace ZenviNo
         /// </summary>
         public void AddOutPutParam(string name, string type, object value)
         {
-            GetJoeName().outputs[ModuleParam.ModuleName + "." + name] = Tuple.Create(type, value);
+            GetJob().outputs[ModuleParam.ModuleName + "." + name] = Tuple.Create(type, value);
         }
     }
 }

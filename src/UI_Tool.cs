@@ -83,7 +83,7 @@ namespace ZenviNo
             Cthread job = SelectedJob;
             stepList.Items.Clear();
             stepList.Items.AddRange(job.tools.Select(tool => tool.ModuleParam.ModuleName).ToArray());
-            hwc_imageWindow.HobjectToHimage((HImage)job.GeOutPutParamByName(job.GetoneImage(), DataType.图像));
+            hwc_imageWindow.HobjectToHimage((HImage)job.GetOutPutParamByName(job.GetOneImage(), DataType.图像));
         }
 
         /// <summary>
