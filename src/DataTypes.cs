@@ -36,7 +36,7 @@ namespace ZenviNo
     }
 
     /// <summary>测点与到拟合直线的距离</summary>
-    public class ttt
+    public class MeasuredPoint
     {
         public double row;
         public double col;

@@ -188,9 +188,9 @@ namespace ZenviNo
             }
         }
         [NonSerialized]
-        private object sender = new object();
+        private object linkedImage = new object();
         [NonSerialized]
-        private object sender1 = new object();
+        private object linkedPose = new object();
         [NonSerialized]
         double Distance = 0;
 
@@ -293,20 +293,20 @@ namespace ZenviNo
 
                     Linkstring = Machine.TranslationStr(Linkstring);
                     DataType datatype = UI_FindLine.Instance.linkControls1.DataType;
-                    sender = unitCell.GetOutPutParamByName(Linkstring, datatype);//获取ToolMachine.dic_unitcell对象中tool链接参数的值
+                    linkedImage = unitCell.GetOutPutParamByName(Linkstring, datatype);//获取ToolMachine.dic_unitcell对象中tool链接参数的值
                     // A hard cast. An output of another type throws and goes to the
                     // language-specific error message.
-                    Image = (HImage)sender;
+                    Image = (HImage)linkedImage;
                 }
 
                 if (Linkstring0 != null)
                 {
                     Linkstring0 = Machine.TranslationStr(Linkstring0);
                     DataType dataType1 = UI_FindLine.Instance.linkControls2.DataType;
-                    sender1 = unitCell.GetOutPutParamByName(Linkstring0, dataType1);//重载参数
+                    linkedPose = unitCell.GetOutPutParamByName(Linkstring0, dataType1);//重载参数
                     // A missing pose link is dropped and the text box is cleared, so later runs
                     // work without following.
-                    if (sender1 == null)
+                    if (linkedPose == null)
                     {
                         UI_Out.M_instance.Output("链接模块不存在", Color.Red);
                         Linkstring0 = null;
@@ -319,7 +319,7 @@ namespace ZenviNo
                             // The linked value can be a list of poses or a single pose. If the
                             // list cast fails, the single pose becomes a new L_result0. Only the
                             // first entry becomes point1.
-                            L_result0 = (List<XYU>)sender1;
+                            L_result0 = (List<XYU>)linkedPose;
                             if (L_result0.Count > 0)
                             {
                                 point1.Point.X = L_result0[0].Point.X;
@@ -329,7 +329,7 @@ namespace ZenviNo
                         }
                         catch
                         {
-                            L_result1 = (XYU)sender1;
+                            L_result1 = (XYU)linkedPose;
                             L_result0 = new List<XYU> { L_result1 };
                             point1.Point.X = L_result1.Point.X;
                             point1.Point.Y = L_result1.Point.Y;
@@ -1228,11 +1228,11 @@ namespace ZenviNo
                             // last ignoreNum points are dropped and the rest are refitted. With 20
                             // points and ignoreNum 3, the 17 closest are fitted.
                             hMetrologyModel.GetMetrologyObjectMeasures("all", "all", out HTuple rowst, out HTuple colst);
-                            List<ttt> list = new List<ttt>();
+                            List<MeasuredPoint> list = new List<MeasuredPoint>();
                             for (int i = 0; i < rowst.TupleLength(); i++)
                             {
                                 HOperatorSet.DistancePc(contour, rowst[i], colst[i], out HTuple dis, out HTuple disMax);
-                                ttt t = new ttt();
+                                MeasuredPoint t = new MeasuredPoint();
                                 t.row = rowst[i];
                                 t.col = colst[i];
                                 t.distance = dis.D;
