@@ -215,7 +215,7 @@ namespace ZenviNo
 
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
                 return false;
@@ -254,11 +254,9 @@ namespace ZenviNo
                 xyr1.Point.Y = 0;
                 templatePose.Add(xyr1);
 
-                HRegion brush_regionfinal = new HRegion();
                 // Default brush is a circle of radius 30 at (50, 50). Work only uses its shape,
                 // because it is moved to the mouse by its center.
-                brush_regionfinal.GenCircle(50, 50, 30);
-                this.brush_region = brush_regionfinal;
+                brush_region.GenCircle(50, 50, 30);
 
                 // Starts with an empty, initialized mask, so the masking branches run with nothing
                 // removed.
@@ -292,8 +290,7 @@ namespace ZenviNo
                 {
 
                     Linkstring = Machine.TranslationStr(Linkstring);
-                    DataType datatype = UI_FindLine.Instance.linkControls1.DataType;
-                    linkedImage = unitCell.GetOutPutParamByName(Linkstring, datatype);//获取ToolMachine.dic_unitcell对象中tool链接参数的值
+                    linkedImage = unitCell.GetOutPutParamByName(Linkstring, UI_FindLine.Instance.linkControls1.DataType);//获取ToolMachine.dic_unitcell对象中tool链接参数的值
                     // A hard cast. An output of another type throws and goes to the
                     // language-specific error message.
                     Image = (HImage)linkedImage;
@@ -302,8 +299,7 @@ namespace ZenviNo
                 if (Linkstring0 != null)
                 {
                     Linkstring0 = Machine.TranslationStr(Linkstring0);
-                    DataType dataType1 = UI_FindLine.Instance.linkControls2.DataType;
-                    linkedPose = unitCell.GetOutPutParamByName(Linkstring0, dataType1);//重载参数
+                    linkedPose = unitCell.GetOutPutParamByName(Linkstring0, UI_FindLine.Instance.linkControls2.DataType);//重载参数
                     // A missing pose link is dropped and the text box is cleared, so later runs
                     // work without following.
                     if (linkedPose == null)
@@ -468,17 +464,10 @@ namespace ZenviNo
                     // ends, and index 4.
                     HOperatorSet.VectorAngleToRigid(templatePose[0].Point.X, templatePose[0].Point.Y, templatePose[0].U, point1.Point.X, point1.Point.Y, point1.U, out HTuple homMat2D);
 
-                    HOperatorSet.AffineTransPixel(homMat2D, L_regions[0].getRowsData()[7], L_regions[0].getColsData()[7], out HTuple startRowt, out HTuple startColt);
+                    HOperatorSet.AffineTransPixel(homMat2D, L_regions[0].getRowsData()[7], L_regions[0].getColsData()[7], out startRow, out startCol);
 
-                    HOperatorSet.AffineTransPixel(homMat2D, L_regions[0].getRowsData()[9], L_regions[0].getColsData()[9], out HTuple endRowt, out HTuple endColt);
-                    HOperatorSet.AffineTransPixel(homMat2D, L_regions[0].getRowsData()[4], L_regions[0].getColsData()[4], out HTuple newExpectLineStartRowt2, out HTuple newExpectLineStartColt2);
-                    startRow = startRowt;
-                    startCol = startColt;
-                    endRow = endRowt;
-                    endCol = endColt;
-
-                    newExpectLineStartRowT = newExpectLineStartRowt2;
-                    newExpectLineStartColT = newExpectLineStartColt2;
+                    HOperatorSet.AffineTransPixel(homMat2D, L_regions[0].getRowsData()[9], L_regions[0].getColsData()[9], out endRow, out endCol);
+                    HOperatorSet.AffineTransPixel(homMat2D, L_regions[0].getRowsData()[4], L_regions[0].getColsData()[4], out newExpectLineStartRowT, out newExpectLineStartColT);
 
                 }
                 else
@@ -761,10 +750,10 @@ namespace ZenviNo
             HOperatorSet.GenContourPolygonXld(out hObject, ax, by);
             HOperatorSet.FitLineContourXld(hObject, "tukey", -1, 0, 5, 2, out HTuple rowBegin, out HTuple colBegin, out HTuple rowEnd, out HTuple colEnd, out HTuple nr, out HTuple nc, out HTuple dist);
             QLine temp = new QLine();
-            temp.起点.X = (double)rowBegin;
-            temp.起点.Y = (double)colBegin;
-            temp.终点.X = (double)rowEnd;
-            temp.终点.Y = (double)colEnd;
+            temp.起点.X = rowBegin;
+            temp.起点.Y = colBegin;
+            temp.终点.X = rowEnd;
+            temp.终点.Y = colEnd;
             return temp;
         }
         /// <summary>
@@ -903,7 +892,7 @@ namespace ZenviNo
                         HMetrologyModel hMetrologyModel = new HMetrologyModel();
                         hMetrologyModel.CreateMetrologyModel();
                         Image.GetImageSize(out HTuple width, out HTuple height);
-                        hMetrologyModel.SetMetrologyModelImageSize((int)width[0], (int)height[0]);
+                        hMetrologyModel.SetMetrologyModelImageSize(width[0], height[0]);
                         try
                         {
                             hMetrologyModel.AddMetrologyObjectLineMeasure(
@@ -976,7 +965,6 @@ namespace ZenviNo
                         // uninitialized mask measures on the full image.
                         if (final_region != null && final_region.IsInitialized() && final_region.Area.Length > 0)
                         {
-                            int a1 = (int)final_region.Area;
                             HImage imgR;
                             Image.GetImageSize(out HTuple imgW, out HTuple imgH);
                             HRegion rec = new HRegion();
@@ -990,10 +978,6 @@ namespace ZenviNo
                             hMetrologyModel.ApplyMetrologyModel(Image);
                         }
 
-                        if (contours == null)
-                        {
-                            HXLDCont tem = new HXLDCont();
-                        }
                         contours = hMetrologyModel.GetMetrologyObjectMeasures("all", "all", out HTuple rows, out HTuple colss);
                         if (displayCaliper)
                         {
@@ -1141,8 +1125,7 @@ namespace ZenviNo
                             }
 
                         }
-                        HXLD contour = new HXLD();
-                        contour = hMetrologyModel.GetMetrologyObjectResultContour("all", "all", 1.5);
+                        HXLD contour = hMetrologyModel.GetMetrologyObjectResultContour("all", "all", 1.5);
                         // Without outlier removal, the metrology line result is taken as is.
                         if (ignoreNum == 0)
                         {
@@ -1256,22 +1239,16 @@ namespace ZenviNo
                             // Otherwise the array size is negative or FitLine gets no points.
                             var array1 = new double[list.Count - ignoreNum];
                             var array2 = new double[list.Count - ignoreNum];
-                            var point = new List<PointF>();
                             for (int i = 0; i < list.Count - ignoreNum; i++)
                             {
-                                PointF p = new PointF();
-                                p.X = (float)list[i].row;
-                                p.Y = (float)list[i].col;
                                 array1[i] = (float)list[i].row;
                                 array2[i] = (float)list[i].col;
-                                point.Add(p);
                             }
-                            var resultline = FitLine(array1, array2);
-                            resultLine = resultline;
-                            ResultLineStartRow = resultline.起点.X;
-                            ResultLineStartCol = resultline.起点.Y;
-                            ResultLineEndRow = resultline.终点.X;
-                            ResultLineEndCol = resultline.终点.Y;
+                            resultLine = FitLine(array1, array2);
+                            ResultLineStartRow = resultLine.起点.X;
+                            ResultLineStartCol = resultLine.起点.Y;
+                            ResultLineEndRow = resultLine.终点.X;
+                            ResultLineEndCol = resultLine.终点.Y;
                             HOperatorSet.AngleLx(ResultLineStartRow, ResultLineStartCol, ResultLineEndRow, ResultLineEndCol, out _angle);
                             _angle = _angle - AngleChange / 180 * Math.PI;
                             if (displayLine)
@@ -1279,7 +1256,7 @@ namespace ZenviNo
                                 if (UI_FindLine.Instance.Visible)
                                 {
                                     UI_FindLine.Instance.hWindow_Final1.getHWindowControl().HalconWindow.SetColor("green");
-                                    UI_FindLine.Instance.hWindow_Final1.getHWindowControl().HalconWindow.DispLine(resultline.起点.X, resultline.起点.Y, resultline.终点.X, resultline.终点.Y);
+                                    UI_FindLine.Instance.hWindow_Final1.getHWindowControl().HalconWindow.DispLine(resultLine.起点.X, resultLine.起点.Y, resultLine.终点.X, resultLine.终点.Y);
                                 }
                                 else
                                 {
@@ -1288,7 +1265,7 @@ namespace ZenviNo
                                         if (Operatoolrun == false)//工具运行时，不刷新显示控件，如果要显示必须要先点运行步骤在点 工具运行
                                         {
                                             this.GetImageWindowControl().hwc_imageWindow.getHWindowControl().HalconWindow.SetColor("green");
-                                            this.GetImageWindowControl().hwc_imageWindow.getHWindowControl().HalconWindow.DispLine(resultline.起点.X, resultline.起点.Y, resultline.终点.X, resultline.终点.Y);
+                                            this.GetImageWindowControl().hwc_imageWindow.getHWindowControl().HalconWindow.DispLine(resultLine.起点.X, resultLine.起点.Y, resultLine.终点.X, resultLine.终点.Y);
 
                                         }
 
