@@ -511,7 +511,7 @@ namespace ZenviNo
         /// </summary>
         internal void ShowContour(bool showROI, bool trans = true)
         {
-            HTuple a, b;
+            HTuple measuredRows, measuredCols;
             if ((cliperNum >= 2 && Length >= 2 && Length1 >= 5 && threshold >= 2) == false)
             {
                 switch (Machine.language)
@@ -671,7 +671,7 @@ namespace ZenviNo
                 {
                     HOperatorSet.ApplyMetrologyModel(Image, handleIDs);
                 }
-                HOperatorSet.GetMetrologyObjectMeasures(out contours, handleIDs, "all", "all", out a, out b);
+                HOperatorSet.GetMetrologyObjectMeasures(out contours, handleIDs, "all", "all", out measuredRows, out measuredCols);
                 if (UI_FindLine.Instance.Visible) UI_FindLine.Instance.hWindow_Final1.HobjectToHimage(Image);
                 if (showROI)
                 {
@@ -697,7 +697,7 @@ namespace ZenviNo
                     UI_FindLine.Instance.hWindow_Final1.getHWindowControl().HalconWindow.GetPart(out HTuple wMin, out HTuple hMin, out HTuple wMax, out HTuple hMax);
                     // Cross size follows the visible window part: a span of 900 between the first
                     // and third GetPart values gives 900/90 + 1 = 11 pixels.
-                    HOperatorSet.GenCrossContourXld(out HObject cross, a, b, (wMax - wMin) / 90d + 1, 0);
+                    HOperatorSet.GenCrossContourXld(out HObject cross, measuredRows, measuredCols, (wMax - wMin) / 90d + 1, 0);
                     if (UI_FindLine.Instance.Visible) UI_FindLine.Instance.hWindow_Final1.DispObj(cross, "orange");
                 }
                 HOperatorSet.GetMetrologyObjectResultContour(out hObject, handleIDs, "all", "all", 1.5);
@@ -978,7 +978,7 @@ namespace ZenviNo
                             hMetrologyModel.ApplyMetrologyModel(Image);
                         }
 
-                        contours = hMetrologyModel.GetMetrologyObjectMeasures("all", "all", out HTuple rows, out HTuple colss);
+                        contours = hMetrologyModel.GetMetrologyObjectMeasures("all", "all", out HTuple rows, out HTuple cols);
                         if (displayCaliper)
                         {
                             HXLD tempXLD = new HXLD(contours);
@@ -1001,21 +1001,21 @@ namespace ZenviNo
                             // Arrow drawn across the line to show the search direction: the line
                             // angle plus 90 degrees, converted to degrees. Its length is Length +
                             // 100, for example 180 with Length 80.
-                            HOperatorSet.AngleLx(newExpectLineStartRow[i1], newExpectLineStartCol[i1], newExpectLineEndRow[i1], newExpectLineEndCol[i1], out HTuple a1);
-                            a1 = a1 + Math.PI / 2;
-                            a1 = a1.TupleDeg();
-                            if (a1 < 0) a1 = a1 + 360;
+                            HOperatorSet.AngleLx(newExpectLineStartRow[i1], newExpectLineStartCol[i1], newExpectLineEndRow[i1], newExpectLineEndCol[i1], out HTuple arrowAngle);
+                            arrowAngle = arrowAngle + Math.PI / 2;
+                            arrowAngle = arrowAngle.TupleDeg();
+                            if (arrowAngle < 0) arrowAngle = arrowAngle + 360;
                             HTuple startRowt = (newExpectLineStartRow[i1] + newExpectLineEndRow[i1]) / 2;
                             HTuple startColt = (newExpectLineStartCol[i1] + newExpectLineEndCol[i1]) / 2;
                             double size = Length + 100;
                             double zuobiaox;
                             double zuobiaoy;
                             // Each quadrant picks the signs of the row/column offsets so the arrow
-                            // points along a1 in image coordinates, where rows grow downward.
-                            if (0 <= a1 && a1 <= 90)
+                            // points along arrowAngle in image coordinates, where rows grow downward.
+                            if (0 <= arrowAngle && arrowAngle <= 90)
                             {
-                                zuobiaox = Math.Abs(size * Math.Sin(a1.TupleRad().D));
-                                zuobiaoy = Math.Abs(size * Math.Cos(a1.TupleRad().D));
+                                zuobiaox = Math.Abs(size * Math.Sin(arrowAngle.TupleRad().D));
+                                zuobiaoy = Math.Abs(size * Math.Cos(arrowAngle.TupleRad().D));
                                 if (UI_FindLine.Instance.Visible)
                                 {
                                     HOperatorSet.DispArrow(UI_FindLine.Instance.hWindow_Final1.getHWindowControl().HalconWindow, startRowt, startColt, startRowt - zuobiaox, startColt + zuobiaoy, 5);
@@ -1033,10 +1033,10 @@ namespace ZenviNo
                                     }
                                 }
                             }
-                            else if (90 <= a1 && a1 <= 180)
+                            else if (90 <= arrowAngle && arrowAngle <= 180)
                             {
-                                zuobiaox = (size * Math.Sin((180 - a1).TupleRad().D));
-                                zuobiaoy = (size * Math.Cos((180 - a1).TupleRad().D));
+                                zuobiaox = (size * Math.Sin((180 - arrowAngle).TupleRad().D));
+                                zuobiaoy = (size * Math.Cos((180 - arrowAngle).TupleRad().D));
                                 if (UI_FindLine.Instance.Visible)
                                 {
                                     HOperatorSet.DispArrow(UI_FindLine.Instance.hWindow_Final1.getHWindowControl().HalconWindow, startRowt, startColt, startRowt - zuobiaox, startColt - zuobiaoy, 5);
@@ -1053,10 +1053,10 @@ namespace ZenviNo
 
                                 }
                             }
-                            else if (180 <= a1 && a1 <= 270)
+                            else if (180 <= arrowAngle && arrowAngle <= 270)
                             {
-                                zuobiaox = (size * Math.Sin((a1 * (-1)).TupleRad().D));
-                                zuobiaoy = (size * Math.Cos((a1 * (-1)).TupleRad().D));
+                                zuobiaox = (size * Math.Sin((arrowAngle * (-1)).TupleRad().D));
+                                zuobiaoy = (size * Math.Cos((arrowAngle * (-1)).TupleRad().D));
                                 if (Runtool)
                                 {
                                     HOperatorSet.DispArrow(UI_FindLine.Instance.hWindow_Final1.getHWindowControl().HalconWindow, startRowt, startColt, startRowt + zuobiaox, startColt + zuobiaoy, 5);
@@ -1082,10 +1082,10 @@ namespace ZenviNo
 
 
                             }
-                            else if (270 <= a1 && a1 <= 360)
+                            else if (270 <= arrowAngle && arrowAngle <= 360)
                             {
-                                zuobiaox = Math.Abs(size * Math.Sin((a1 + 180).TupleRad().D));
-                                zuobiaoy = Math.Abs(size * Math.Cos((a1 + 180).TupleRad().D));
+                                zuobiaox = Math.Abs(size * Math.Sin((arrowAngle + 180).TupleRad().D));
+                                zuobiaoy = Math.Abs(size * Math.Cos((arrowAngle + 180).TupleRad().D));
                                 if (Runtool)
                                 {
                                     HOperatorSet.DispArrow(UI_FindLine.Instance.hWindow_Final1.getHWindowControl().HalconWindow, startRowt, startColt, startRowt + zuobiaox, startColt + zuobiaoy, 5);
@@ -1107,7 +1107,7 @@ namespace ZenviNo
                         if (displayFeature)
                         {
                             HXLDCont cross = new HXLDCont();
-                            cross.GenCrossContourXld(rows, colss, 12, 0);
+                            cross.GenCrossContourXld(rows, cols, 12, 0);
                             if (UI_FindLine.Instance.Visible)
                             {
                                 UI_FindLine.Instance.hWindow_Final1.DispObj(cross, "orange");
@@ -1133,7 +1133,7 @@ namespace ZenviNo
                             if (displayFeature)
                             {
                                 HXLDCont cross1 = new HXLDCont();
-                                cross1.GenCrossContourXld(rows, colss, 12, 0);
+                                cross1.GenCrossContourXld(rows, cols, 12, 0);
                                 HXLD tempXLD1 = new HXLD(cross1);
                                 List<HXLD> hXLDs1 = new List<HXLD>();
                                 hXLDs1.Add(tempXLD1);
