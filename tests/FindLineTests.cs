@@ -78,10 +78,10 @@ public class FindLineTests
         Assert.True(step.ExeModule());
         Assert.Equal(100, (double)Output("直线工具1.起点Y"), 1.0);
         Assert.Equal(100, (double)Output("直线工具1.终点Y"), 1.0);
-        Assert.Equal(75 - W / 6d, (double)Output("直线工具1.起点X"), 1.0);
-        Assert.Equal(75 + W / 6d, (double)Output("直线工具1.终点X"), 1.0);
+        Assert.Equal(H / 4d - W / 6d, (double)Output("直线工具1.起点X"), 1.0);
+        Assert.Equal(H / 4d + W / 6d, (double)Output("直线工具1.终点X"), 1.0);
         XYU point = (XYU)Output("直线工具1.点位置");
-        Assert.Equal(75, point.Point.X, 1.0);
+        Assert.Equal(H / 4d, point.Point.X, 1.0);
         Assert.Equal(100, point.Point.Y, 1.0);
         Assert.Equal(-Math.PI / 2, (double)Output("直线工具1.角度"), 2);
         Assert.True((bool)Output("直线工具1.模块运行状态"));
@@ -99,7 +99,7 @@ public class FindLineTests
         FindLine step = Start(100, g =>
         {
             foreach (int caliper in new[] { 3, 9, 15 })
-                g.FillRectangle(Brushes.White, 88, (int)Math.Round(75 - W / 6d + caliper * (W / 3d) / 19) - 1, 3, 3);
+                g.FillRectangle(Brushes.White, 88, (int)Math.Round(H / 4d - W / 6d + caliper * (W / 3d) / 19) - 1, 3, 3);
         });
         step.threshold = 10;
         step.ignoreNum = 3;
